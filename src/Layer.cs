@@ -197,7 +197,7 @@ namespace Fenbera.Applications.DrawAnywhere {
         /// </summary>
         public void ToArrowBeginning() {
             foreach (Stroke stroke in GetSelectedOrLastStrokes()) {
-                stroke.ArrowToBegin();
+                this.InkCanvasExt.Strokes.Add(stroke.ArrowToBegin());
             }
         }
 

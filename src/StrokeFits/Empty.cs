@@ -1,0 +1,4 @@
+namespace Fenbera.Applications.DrawAnywhere.StrokeFits
+{
+    public delegate void Empty();
+}
