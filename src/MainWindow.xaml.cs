@@ -167,6 +167,8 @@ namespace Fenbera.Applications.DrawAnywhere
 
 			drawAnywhereCanvas.Focus();
 
+			// Stores an area at start, for Ctrl+Oem5 while hidden before the window has lost the focus.
+			determineScreenshotArea();
 		}
 		private void gKeyboardListener_KeyDown(object sender, RawKeyEventArgs args)
 		{

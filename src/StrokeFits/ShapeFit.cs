@@ -22,7 +22,8 @@ namespace Fenbera.Applications.DrawAnywhere.StrokeFits
 
         /// <summary>
         /// Returns only 0 or 1, as LineFit does: 1 when the whole stroke lies inside a band drawn
-        /// along the shape, a tenth of the shape's diagonal wide, at most 40.
+        /// along the shape, a tenth of the shape's diagonal wide, at most 40, and the shape inside
+        /// a band of that width along the stroke.
         /// </summary>
         public override double Fit(Stroke stroke)
         {
@@ -45,7 +46,12 @@ namespace Fenbera.Applications.DrawAnywhere.StrokeFits
                 Height = Math.Max(width, DrawingAttributes.MinHeight),
                 FitToCurve = shape.DrawingAttributes.FitToCurve
             };
-            if (!band.GetGeometry().FillContains(stroke.GetGeometry()))
+            // The shape must also lie inside a band of the same width along the stroke, so an open
+            // stroke such as an L, which runs along only part of its shape, does not fit.
+            Stroke strokeBand = stroke.Clone();
+            strokeBand.DrawingAttributes = band.DrawingAttributes.Clone();
+            strokeBand.DrawingAttributes.FitToCurve = stroke.DrawingAttributes.FitToCurve;
+            if (!band.GetGeometry().FillContains(stroke.GetGeometry()) || !strokeBand.GetGeometry().FillContains(shape.GetGeometry()))
                 return 0;
             return 1;
         }
