@@ -228,15 +228,14 @@ namespace Fenbera.Applications.DrawAnywhere {
             return InkCanvasExt.Children;
         }
 
-        private RoutedEventHandler placed;
-
         public void PlaceWidget(string p) {
             try {
                 foreach (Widget widget in Widget.GetWidgets(p, this)) {
                     AddWidget(widget);
-                    this.placed = (sender, e) => {
+                    RoutedEventHandler placed = null;
+                    placed = (sender, e) => {
                         widget.OnPlaced(new EventArgs());
-                        widget.Loaded -= this.placed;
+                        widget.Loaded -= placed;
                     };
                     widget.Loaded += placed;
                 }
@@ -332,8 +331,11 @@ namespace Fenbera.Applications.DrawAnywhere {
             StrokeCollection strokes = new StrokeCollection();
             WidgetList widgetList = new WidgetList();
 
-            // Background is an attribute of the Layer element, so it has to be read before
-            // ReadStartElement moves past that element.
+            // Name and Background are attributes of the Layer element, so they have to be read
+            // before ReadStartElement moves past that element.
+            if (reader.MoveToAttribute("Name")) {
+                this.Name = reader.ReadContentAsString();
+            }
             if (reader.MoveToAttribute("Background")) {
                 this.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString(reader.ReadContentAsString()));
             }

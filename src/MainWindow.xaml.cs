@@ -193,7 +193,7 @@ namespace Fenbera.Applications.DrawAnywhere
 						TakeNewScreenShot();
 
 					// Application is not shown... so take screenshot and show... 
-					if (!IsApplicationShown)
+					else
 					{
 						takeScreenshot();
 						IsApplicationShown = true;

@@ -168,8 +168,6 @@ namespace Fenbera.Applications.DrawAnywhere.Widgets
                         Grid.SetColumn(textBox, j);
 
                         textBox.TabIndex = index;
-
-                        textBox.GotKeyboardFocus += tb_GotKeyboardFocus;
                     }
                     catch (ArgumentOutOfRangeException)
                     {
@@ -230,6 +228,7 @@ namespace Fenbera.Applications.DrawAnywhere.Widgets
             newTB.Template = (ControlTemplate)FindResource("MatrixCellTextBox");
             newTB.Background = new SolidColorBrush(Colors.Transparent);
             newTB.TabIndex = index;
+            newTB.GotKeyboardFocus += tb_GotKeyboardFocus;
 
             Grid.SetRow(newTB, row);
             Grid.SetColumn(newTB, column);

@@ -391,12 +391,13 @@ public class Widget : UserControl, IXmlSerializable, ICloneable
 		reader.ReadEndElement();
 
 		// LoadedFromFile waits until the widget is in the visual tree. Loaded fires each time the
-		// element enters a tree, and this handler stays attached.
+		// element enters a tree, so the handler detaches itself after the first time.
 		this.Loaded += Widget_Loaded;
 	}
 
 	void Widget_Loaded(object sender, RoutedEventArgs e)
 	{
+		this.Loaded -= Widget_Loaded;
 		OnLoadedFromFile(new EventArgs());
 	}
 
