@@ -228,9 +228,9 @@ namespace Fenbera.Applications.DrawAnywhere {
             return InkCanvasExt.Children;
         }
 
-        public void PlaceWidget(string p) {
+        public void PlaceWidget(string widgetName) {
             try {
-                foreach (Widget widget in Widget.GetWidgets(p, this)) {
+                foreach (Widget widget in Widget.GetWidgets(widgetName, this)) {
                     AddWidget(widget);
                     RoutedEventHandler placed = null;
                     placed = (sender, e) => {
@@ -353,10 +353,10 @@ namespace Fenbera.Applications.DrawAnywhere {
                 reader.ReadEndElement(); // read end element
             }
 
-            bool isEmpty2 = reader.IsEmptyElement;
+            bool isWidgetsEmpty = reader.IsEmptyElement;
             // An empty <Widgets/> element is consumed here, while a non-empty one is read by the
             // widget list.
-            if (!isEmpty2) {
+            if (!isWidgetsEmpty) {
                 widgetList.ReadXml(reader);
             } else {
                 reader.ReadStartElement("Widgets");

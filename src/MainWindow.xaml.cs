@@ -27,9 +27,9 @@ namespace Fenbera.Applications.DrawAnywhere
 		public static readonly DependencyProperty IsFullScreenProperty = DependencyProperty.Register("IsFullScreen", typeof(bool), typeof(MainWindow), new FrameworkPropertyMetadata(OnIsFullScreenChanged));
 		public static readonly RoutedEvent IsFullScreenChangedEvent = EventManager.RegisterRoutedEvent("IsFullScreenChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<bool>), typeof(MainWindow));
 
-		#region Layers
+		#region Fields
 
-		KeyboardListener gKeyboardListener;
+		KeyboardListener keyboardListener;
 		delegate void Empty();
 		/// <summary>
 		/// Starts as the same near-transparent brush the window uses, so EndZoom has something to
@@ -146,11 +146,11 @@ namespace Fenbera.Applications.DrawAnywhere
 			Canvas.SetLeft(magnifier, pos.X - magnifier.Width / 2);
 
 			// Set magnification cutout
-			double Width = magnifier.Width / zoomfactor;
-			double Height = magnifier.Height / zoomfactor;
+			double width = magnifier.Width / zoomfactor;
+			double height = magnifier.Height / zoomfactor;
 			VisualBrush visualBrush = magnifier.Fill as VisualBrush;
-			visualBrush.Viewbox = new Rect(new Point(pos.X - Width / 2, pos.Y - Height / 2),
-										   new Size(Width, Height));
+			visualBrush.Viewbox = new Rect(new Point(pos.X - width / 2, pos.Y - height / 2),
+										   new Size(width, height));
 		}
 		private void hideMagnifier()
 		{
@@ -159,10 +159,10 @@ namespace Fenbera.Applications.DrawAnywhere
 		private void MainWindow_Loaded(object sender, System.Windows.RoutedEventArgs e)
 		{
 			// Start listening for keystrokes :)
-			gKeyboardListener = new KeyboardListener(true);
+			keyboardListener = new KeyboardListener(true);
 
-			gKeyboardListener.KeyDown += gKeyboardListener_KeyDown;
-			gKeyboardListener.KeyUp += gKeyboardListener_KeyUp;
+			keyboardListener.KeyDown += keyboardListener_KeyDown;
+			keyboardListener.KeyUp += keyboardListener_KeyUp;
 
 
 			drawAnywhereCanvas.Focus();
@@ -170,7 +170,7 @@ namespace Fenbera.Applications.DrawAnywhere
 			// Stores an area at start, for Ctrl+Oem5 while hidden before the window has lost the focus.
 			determineScreenshotArea();
 		}
-		private void gKeyboardListener_KeyDown(object sender, RawKeyEventArgs args)
+		private void keyboardListener_KeyDown(object sender, RawKeyEventArgs args)
 		{
 			// Cleared on every press so only a key consumed on this press has its release
 			// swallowed.
@@ -220,7 +220,7 @@ namespace Fenbera.Applications.DrawAnywhere
 			IsApplicationShown = true;
 		}
 
-		private void gKeyboardListener_KeyUp(object sender, RawKeyEventArgs args)
+		private void keyboardListener_KeyUp(object sender, RawKeyEventArgs args)
 		{
 
 			if (args.Key == handleNextKeyUp && handleNextKeyUp != null)
@@ -275,7 +275,7 @@ namespace Fenbera.Applications.DrawAnywhere
 			// Activate and Focus are then marshalled back to the UI thread.
 			if (!IsActive)
 			{
-				Empty Show = new Empty(delegate
+				Empty activate = new Empty(delegate
 				{
 					Thread.Sleep(100);
 					this.Dispatcher.BeginInvoke(new Empty(delegate
@@ -284,7 +284,7 @@ namespace Fenbera.Applications.DrawAnywhere
 						Focus();
 					}));
 				});
-				Show.BeginInvoke(null, null);
+				activate.BeginInvoke(null, null);
 			}
 		}
 		private void hideApplication(){

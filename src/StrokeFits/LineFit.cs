@@ -89,15 +89,15 @@ namespace Fenbera.Applications.DrawAnywhere.StrokeFits
 
             // The first and last points are projected onto the regression line, so the line spans
             // the stroke's extent.
-            Point linearX = MathExt.ClosestPointInLine(begin, result.ToMathLine());
-            Point linearY = MathExt.ClosestPointInLine(end, result.ToMathLine());
+            Point linearBegin = MathExt.ClosestPointInLine(begin, result.ToMathLine());
+            Point linearEnd = MathExt.ClosestPointInLine(end, result.ToMathLine());
 
             // A degenerate fit, such as all points sharing one X, yields NaN. The raw end points
             // are used instead.
-            if (Double.IsNaN(linearX.X) || Double.IsNaN(linearX.Y)) linearX = begin;
-            if (Double.IsNaN(linearY.X) || Double.IsNaN(linearY.Y)) linearY = end;
+            if (Double.IsNaN(linearBegin.X) || Double.IsNaN(linearBegin.Y)) linearBegin = begin;
+            if (Double.IsNaN(linearEnd.X) || Double.IsNaN(linearEnd.Y)) linearEnd = end;
 
-            Stroke lineStroke = new Stroke(new StylusPointCollection(new Point[] { linearX, linearY }), stroke.DrawingAttributes);
+            Stroke lineStroke = new Stroke(new StylusPointCollection(new Point[] { linearBegin, linearEnd }), stroke.DrawingAttributes);
 
             return lineStroke;
         }

@@ -39,11 +39,11 @@ namespace Fenbera.Applications.DrawAnywhere.StrokeFits
         /// </summary>
         public StrokeFitResult Result(Stroke stroke)
         {
-            double fiting = Fit(stroke);
-            Console.WriteLine(GetType() + " Fitter: " + fiting);
+            double fitting = Fit(stroke);
+            Console.WriteLine(GetType() + " Fitter: " + fitting);
             return new StrokeFitResult()
             {
-                result = fiting,
+                result = fitting,
                 replace = new Empty(() => { Replace(stroke); })
             };
         }

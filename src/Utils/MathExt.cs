@@ -157,18 +157,18 @@ namespace Fenbera.Applications.DrawAnywhere.Utils
         /// </summary>
         public static LinearRegressionResult LinearRegression(Point[] Data)
         {
-            double sumX = 0, sumY = 0, sumXSquare = 0, sumXTimesSumY = 0;
+            double sumX = 0, sumY = 0, sumXSquare = 0, sumXTimesY = 0;
             foreach (Point p in Data)
             {
                 sumX += p.X;
                 sumY += p.Y;
                 sumXSquare += p.X * p.X;
-                sumXTimesSumY += p.X * p.Y;
+                sumXTimesY += p.X * p.Y;
             }
 
             double denominator = Data.Length * sumXSquare - sumX * sumX;
-            double intercept = (sumY * sumXSquare - sumXTimesSumY * sumX) / denominator;
-            double slope = (Data.Length * sumXTimesSumY - sumY * sumX) / denominator;
+            double intercept = (sumY * sumXSquare - sumXTimesY * sumX) / denominator;
+            double slope = (Data.Length * sumXTimesY - sumY * sumX) / denominator;
 
             return new LinearRegressionResult { Intercept = intercept, Slope = slope };
         }

@@ -419,8 +419,8 @@ public class Widget : UserControl, IXmlSerializable, ICloneable
 		var props = WidgetType.GetProperties();
 		foreach (var p in props) {
 			// Parse [WidgetValueAttribute]-enabled properties
-			WidgetValueAttribute wva = (WidgetValueAttribute)System.Attribute.GetCustomAttribute(p, typeof(WidgetValueAttribute));
-			if (wva != null) {
+			WidgetValueAttribute widgetValueAttribute = (WidgetValueAttribute)System.Attribute.GetCustomAttribute(p, typeof(WidgetValueAttribute));
+			if (widgetValueAttribute != null) {
 				XmlSerializer xmlSerializer = getXmlSerializer(WidgetName, p.Name, p.PropertyType);
 				if (callbackLoopNormalProperty != null) {
 					callbackLoopNormalProperty(p, xmlSerializer);
@@ -453,10 +453,10 @@ public class Widget : UserControl, IXmlSerializable, ICloneable
 			// "ForegroundColorProperty" gives "ForegroundColor", the element and wrapper name.
 			string PropertyName = dpName.Remove(dpName.Length - "Property".Length);
 			// FlattenHierarchy is needed because fields such as ForegroundColorProperty are
-			// declared on Widget, not the subclass. A missing field makes fdp null and GetValue
-			// throws.
-			FieldInfo fdp = (FieldInfo)WidgetType.GetField(dpName, BindingFlags.Static|BindingFlags.Public|BindingFlags.FlattenHierarchy);
-			DependencyProperty dependencyProperty = (DependencyProperty) fdp.GetValue(null);
+			// declared on Widget, not the subclass. A missing field makes dependencyPropertyField
+			// null and GetValue throws.
+			FieldInfo dependencyPropertyField = (FieldInfo)WidgetType.GetField(dpName, BindingFlags.Static|BindingFlags.Public|BindingFlags.FlattenHierarchy);
+			DependencyProperty dependencyProperty = (DependencyProperty) dependencyPropertyField.GetValue(null);
 			XmlSerializer xmlSerializer = getXmlSerializer(WidgetName, PropertyName, dependencyProperty.PropertyType);
 			if (callbackLoopDependencyProperty != null) {
 				callbackLoopDependencyProperty(dependencyProperty, xmlSerializer);
