@@ -20,8 +20,8 @@ namespace Fenbera.Applications.DrawAnywhere {
         private Layers ownerLayers;
 
         private double fitterLimit = 0.35;
-        private Fenbera.Applications.DrawAnywhere.StrokeFits.LineFit lineStrokeFitter;
-        private Fenbera.Applications.DrawAnywhere.StrokeFits.StrokeFit[] strokeFitters;
+        private LineFit lineStrokeFitter;
+        private StrokeFit[] strokeFitters;
 
         public double FitterLimit {
             get { return fitterLimit; } set { fitterLimit = value; }

@@ -184,7 +184,7 @@ namespace Fenbera.Applications.DrawAnywhere
 
 			// Ctrl+Oem5 recaptures the current area when shown; when hidden, it captures the last
 			// stored area and then shows the overlay.
-			if ((args.Key == Key.Oem5))
+			if (args.Key == Key.Oem5)
 			{
 				if (KeyboardListener.HasModifier(Key.LeftCtrl) || KeyboardListener.HasModifier(Key.RightCtrl))
 				{

@@ -97,9 +97,7 @@ namespace Fenbera.Applications.DrawAnywhere.StrokeFits
             if (Double.IsNaN(linearBegin.X) || Double.IsNaN(linearBegin.Y)) linearBegin = begin;
             if (Double.IsNaN(linearEnd.X) || Double.IsNaN(linearEnd.Y)) linearEnd = end;
 
-            Stroke lineStroke = new Stroke(new StylusPointCollection(new Point[] { linearBegin, linearEnd }), stroke.DrawingAttributes);
-
-            return lineStroke;
+            return new Stroke(new StylusPointCollection(new Point[] { linearBegin, linearEnd }), stroke.DrawingAttributes);
         }
     }
 }

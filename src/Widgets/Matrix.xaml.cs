@@ -153,9 +153,8 @@ namespace Fenbera.Applications.DrawAnywhere.Widgets
             {
                 for (int j = 0; j < Columns; j++)
                 {
-                    // Row-major flat index, equal to i * Columns + j. With 4 columns, cell (1, 2)
-                    // gets index 6.
-                    index = i * Columns + (j + 1) - 1;
+                    // Row-major flat index: with 4 columns, cell (1, 2) gets index 6.
+                    index = i * Columns + j;
 
                     try
                     {
@@ -212,7 +211,7 @@ namespace Fenbera.Applications.DrawAnywhere.Widgets
             {
                 // An existing entry is kept, so text survives when the grid shrinks and grows
                 // back.
-                var s = Values.ElementAt(index);
+                Values.ElementAt(index);
             }
             catch (ArgumentOutOfRangeException)
             {

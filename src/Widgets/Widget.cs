@@ -238,11 +238,11 @@ public class Widget : UserControl, IXmlSerializable, ICloneable
 		}
 		// Without FlattenHierarchy this only finds a CreateFromLayer declared on the type itself.
 		// If one exists, it must be non-generic, have no overloads and take a single Layer.
-		MethodInfo methodCreateFromLayer = (MethodInfo)widgetType.GetMethod(
+		MethodInfo methodCreateFromLayer = widgetType.GetMethod(
 		                                   	"CreateFromLayer",
 		                                   	BindingFlags.Public|BindingFlags.Static);
 		if (methodCreateFromLayer == null) {	// Attempt to use Widget.CreateFromLayer if the widget doesn't define its own CreateFromLayer
-			MethodInfo methodInfo = (MethodInfo)typeof(Widget).GetMethod(
+			MethodInfo methodInfo = typeof(Widget).GetMethod(
 			                        	"CreateFromLayer",
 			                        	BindingFlags.Public|BindingFlags.Static);
 			// Closing the generic requires a public parameterless constructor (the new()
@@ -348,8 +348,7 @@ public class Widget : UserControl, IXmlSerializable, ICloneable
 			return;
 		}
 		// No callback: this pass only fills the cache.
-		callbackOnWidgetValueAttribute callback = null;
-		loopWidgetValueAttributes(WidgetType, callback);
+		loopWidgetValueAttributes(WidgetType, null);
 		loopWidgetValuePropertyAttributes(WidgetType, null);
 	}
 	#endregion XmlSerializer caching
@@ -368,7 +367,6 @@ public class Widget : UserControl, IXmlSerializable, ICloneable
 		Type WidgetType = this.GetType();
 		string WidgetName = WidgetType.Name;
 		populateXmlSerializers(WidgetType);
-		var props = base.GetType().GetProperties();
 		// The widget element is named after the runtime type's short name. A self-closing element
 		// has no end tag, so the loop meets the parent's end element and throws.
 		reader.ReadStartElement(WidgetName);
@@ -386,7 +384,7 @@ public class Widget : UserControl, IXmlSerializable, ICloneable
 			XmlSerializer xmlSerializer = getXmlSerializer(WidgetName, reader.Name);
 			// Dependency-property values are set through their CLR wrapper, so a wrapper named
 			// like the field minus "Property" must exist.
-			base.GetType().GetProperty(reader.Name).SetValue(this, xmlSerializer.Deserialize(reader), null);
+			WidgetType.GetProperty(reader.Name).SetValue(this, xmlSerializer.Deserialize(reader), null);
 		}
 		reader.ReadEndElement();
 
@@ -455,7 +453,7 @@ public class Widget : UserControl, IXmlSerializable, ICloneable
 			// FlattenHierarchy is needed because fields such as ForegroundColorProperty are
 			// declared on Widget, not the subclass. A missing field makes dependencyPropertyField
 			// null and GetValue throws.
-			FieldInfo dependencyPropertyField = (FieldInfo)WidgetType.GetField(dpName, BindingFlags.Static|BindingFlags.Public|BindingFlags.FlattenHierarchy);
+			FieldInfo dependencyPropertyField = WidgetType.GetField(dpName, BindingFlags.Static|BindingFlags.Public|BindingFlags.FlattenHierarchy);
 			DependencyProperty dependencyProperty = (DependencyProperty) dependencyPropertyField.GetValue(null);
 			XmlSerializer xmlSerializer = getXmlSerializer(WidgetName, PropertyName, dependencyProperty.PropertyType);
 			if (callbackLoopDependencyProperty != null) {
@@ -478,7 +476,6 @@ public class Widget : UserControl, IXmlSerializable, ICloneable
 			cachingXmlSerializersThread.Join();
 		}
 		var type = this.GetType();
-		var typename = type.Name;
 
 		// The enclosing element is written by the caller; only property elements go out here.
 		// Element order does not matter to ReadXml, which dispatches by name.
